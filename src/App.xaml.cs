@@ -34,7 +34,10 @@ namespace Kit_Studio_2018
 
         public override void WriteLine(string message)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
         }
     }
 }

@@ -356,27 +356,27 @@ namespace Kit_Studio_2018 {
         private KitConfigStruct GetKitConfigFormFields () {
             KitConfigStruct kitConfigStruct = KCS;
 
-            kitConfigStruct.ShirtModel = Byte.Parse(cbShirtModel.SelectedValue.ToString());
-            kitConfigStruct.Collar = Byte.Parse(cbCollar.SelectedValue.ToString());
+            kitConfigStruct.ShirtModel = Byte.Parse((cbShirtModel.SelectedValue ?? kitConfigStruct.ShirtModel).ToString());
+            kitConfigStruct.Collar = Byte.Parse((cbCollar.SelectedValue ?? kitConfigStruct.Collar).ToString());
             kitConfigStruct.TightKit = Byte.Parse(cbTightKit.SelectedValue.ToString());
-            kitConfigStruct.ShirtPattern = Byte.Parse(cbShirtPattern.SelectedValue.ToString());
-            kitConfigStruct.WinterCollar = Byte.Parse(cbWinterCollar.SelectedValue.ToString());
+            kitConfigStruct.ShirtPattern = Byte.Parse((cbShirtPattern.SelectedValue ?? kitConfigStruct.ShirtPattern).ToString());
+            kitConfigStruct.WinterCollar = Byte.Parse((cbWinterCollar.SelectedValue ?? kitConfigStruct.WinterCollar).ToString());
 
             kitConfigStruct.Name = Byte.Parse(((KeyValuePair<int, string>) cbName.SelectedItem).Key.ToString());
             kitConfigStruct.NameShape = Byte.Parse(((KeyValuePair<int, string>) cbNameShape.SelectedItem).Key.ToString());
-            kitConfigStruct.NameY = Byte.Parse(cbNameY.SelectedValue.ToString());
+            kitConfigStruct.NameY = Byte.Parse((cbNameY.SelectedValue ?? kitConfigStruct.NameY).ToString());
             kitConfigStruct.NameSize = Byte.Parse(cbNameSize.SelectedValue.ToString());
-            kitConfigStruct.BackNumberY = Byte.Parse(cbBackNumberY.SelectedValue.ToString());
+            kitConfigStruct.BackNumberY = Byte.Parse((cbBackNumberY.SelectedValue ?? kitConfigStruct.BackNumberY).ToString());
 
-            kitConfigStruct.BackNumberSize = Byte.Parse(cbBackNumberSize.SelectedValue.ToString());
+            kitConfigStruct.BackNumberSize = Byte.Parse((cbBackNumberSize.SelectedValue ?? kitConfigStruct.BackNumberSize).ToString());
             kitConfigStruct.BackNumberSpacing = Byte.Parse(cbBackNumberSpacing.SelectedValue.ToString());
-            kitConfigStruct.ChestNumberX = Byte.Parse(cbChestNumberX.SelectedValue.ToString());
+            kitConfigStruct.ChestNumberX = Byte.Parse((cbChestNumberX.SelectedValue ?? kitConfigStruct.ChestNumberX).ToString());
             kitConfigStruct.ChestNumberY = Byte.Parse(cbChestNumberY.SelectedValue.ToString());
             kitConfigStruct.ChestNumberSize = Byte.Parse(cbChestNumberSize.SelectedValue.ToString());
 
-            kitConfigStruct.ShortsModel = Byte.Parse(cbShortsModel.SelectedValue.ToString());
+            kitConfigStruct.ShortsModel = Byte.Parse((cbShortsModel.SelectedValue ?? kitConfigStruct.ShortsModel).ToString());
             kitConfigStruct.ShortsNumberSide = Byte.Parse(((KeyValuePair<int, string>) cbShortsNumberSide.SelectedItem).Key.ToString());
-            kitConfigStruct.ShortsNumberX = Byte.Parse(cbShortsNumberX.SelectedValue.ToString());
+            kitConfigStruct.ShortsNumberX = Byte.Parse((cbShortsNumberX.SelectedValue ?? kitConfigStruct.ShortsNumberX).ToString());
             kitConfigStruct.ShortsNumberY = Byte.Parse(cbShortsNumberY.SelectedValue.ToString());
             kitConfigStruct.ShortsNumberSize = Byte.Parse(cbShortsNumberSize.SelectedValue.ToString());
 
@@ -402,7 +402,7 @@ namespace Kit_Studio_2018 {
             kitConfigStruct.SBP_LeftLongX = Byte.Parse(cbSBP_LeftLongX.SelectedValue.ToString());
             kitConfigStruct.SBP_LeftLongY = Byte.Parse(cbSBP_LeftLongY.SelectedValue.ToString());
 
-            kitConfigStruct.LongSleevesType = Byte.Parse(((KeyValuePair<int, string>) cbLongSleevesType.SelectedItem).Key.ToString());
+            kitConfigStruct.LongSleevesType = Byte.Parse((cbLongSleevesType.SelectedValue ?? kitConfigStruct.LongSleevesType).ToString());
 
             return kitConfigStruct;
         }

@@ -158,6 +158,10 @@ namespace Kit_Studio_2018 {
             settingsForm.ShowDialog();
 
             if (Settings.Default.uniformRoot != uniformRoot) {
+                if (!saveManager.IsEverythingSaved() && MessageBox.Show("You haven't saved your changes. Do you want to save them before the new uniform root folder is read?", "WARNING",
+                                                                       MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes) {
+                    WriteUniColorFile();
+                }
                 ReadUniColorFile();
             }
         }
