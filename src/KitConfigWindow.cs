@@ -124,16 +124,16 @@ namespace Kit_Studio_2018 {
                 { "shortsNumberX", 7 },
                 { "shortsNumberY", 7 },
                 { "shortsNumberSize", 6 },
-                { "kitFile", (String) "" },
-                { "backNumbersFile", (String) "" },
-                { "chestNumbersFile", (String) "" },
-                { "legNumbersFile", (String) "" },
-                { "nameFontFile", (String) "" },
-                { "shirtColor1", (Color) new Color { R = 0, G = 0, B = 0, A = 255 } },
-                { "shirtColor2", (Color) new Color { R = 0, G = 0, B = 0, A = 255 } },
-                { "undershirtColor", (Color) new Color { R = 0, G = 0, B = 0, A = 255 } },
-                { "shortsColor", (Color) new Color { R = 0, G = 0, B = 0, A = 255 } },
-                { "socksColor", (Color) new Color { R = 0, G = 0, B = 0, A = 255 } },
+                { "kitFile", "" },
+                { "backNumbersFile", "" },
+                { "chestNumbersFile", "" },
+                { "legNumbersFile", "" },
+                { "nameFontFile", "" },
+                { "shirtColor1", new Color { R = 0, G = 0, B = 0, A = 255 } },
+                { "shirtColor2", new Color { R = 0, G = 0, B = 0, A = 255 } },
+                { "undershirtColor", new Color { R = 0, G = 0, B = 0, A = 255 } },
+                { "shortsColor", new Color { R = 0, G = 0, B = 0, A = 255 } },
+                { "socksColor", new Color { R = 0, G = 0, B = 0, A = 255 } },
                 { "sbp_RightShortX", 7 },
                 { "sbp_RightShortY", 14 },
                 { "sbp_RightLongX", 7 },
@@ -333,7 +333,7 @@ namespace Kit_Studio_2018 {
 
             if (size == 1) {
                 if (bitStart == -1 && bitEnd == -1) {
-                    aBytes[aStart] = (byte) newVal;
+                    aBytes[aStart] = newVal;
                 } else {
                     int bitLen = bitEnd - bitStart + 1;
                     int intMask = (((int) Math.Pow(2, bitLen)) - 1) << bitStart;
@@ -588,8 +588,8 @@ namespace Kit_Studio_2018 {
             cb.SelectedValue = val;
             if (cb.SelectedValue == null) {
                 if (VisualTreeHelper.GetParent(cb) is UIElement) {
-                    if ((VisualTreeHelper.GetParent(cb) as UIElement) is WrapPanel) {
-                        ((VisualTreeHelper.GetParent(cb) as UIElement) as WrapPanel).Background = new SolidColorBrush(Color.FromRgb(237, 67, 55));
+                    if (VisualTreeHelper.GetParent(cb) is WrapPanel) {
+                        (VisualTreeHelper.GetParent(cb) as WrapPanel).Background = new SolidColorBrush(Color.FromRgb(237, 67, 55));
                     }
                 }
             }
@@ -760,8 +760,8 @@ namespace Kit_Studio_2018 {
             DependencyObject source = e.Source as DependencyObject;
             if (e.AddedItems.Count != 0 && source is ComboBox) {
                 if (VisualTreeHelper.GetParent(source) is UIElement) {
-                    if ((VisualTreeHelper.GetParent(source) as UIElement) is WrapPanel) {
-                        ((VisualTreeHelper.GetParent(source) as UIElement) as WrapPanel).Background = SystemColors.WindowBrush;
+                    if (VisualTreeHelper.GetParent(source) is WrapPanel) {
+                        (VisualTreeHelper.GetParent(source) as WrapPanel).Background = SystemColors.WindowBrush;
                     }
                 }
             }
