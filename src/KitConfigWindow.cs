@@ -225,8 +225,7 @@ namespace Kit_Studio_2018 {
         }
 
         private void Window_Closing (object sender, System.ComponentModel.CancelEventArgs e) {
-            MessageBoxResult mbr = MessageBoxResult.None;
-            mbr = MessageBoxResult.Yes;
+            MessageBoxResult mbr = MessageBoxResult.Yes;
 
             if (changesMade && !isSaved) {
                 mbr = MessageBox.Show("You haven't saved your changes. Do you really want to exit?", "WARNING",
@@ -658,8 +657,7 @@ namespace Kit_Studio_2018 {
         }
 
         private Color DecodeRGBColorValue (byte[] aBytes, SortedDictionary<String, object[]> kcom, string key) {
-            Color dataVal;
-            dataVal = new Color();
+            Color dataVal = new Color();
             if ((int) kcom[key][1] == 3) {
                 dataVal.A = 255;
                 dataVal.R = aBytes[0];
